@@ -44,7 +44,7 @@ namespace TameCraft
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGUID);
             _harmony = null;
             SubsystemLogger.LogInfo(Subsystem.Husbandry, $"{PluginName} unloaded.");
             Instance = null;

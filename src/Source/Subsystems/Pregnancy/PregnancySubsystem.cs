@@ -161,7 +161,7 @@ namespace TameCraft.Subsystems.Pregnancy
                 {
                     if (ai == null) continue;
                     if (ai.gameObject == procreation.gameObject) continue;
-                    if (!ai.gameObject.name.StartsWith(profile.PrefabName, StringComparison.OrdinalIgnoreCase)) continue;
+                    if (!string.Equals(Utils.GetPrefabName(ai.gameObject), profile.PrefabName, StringComparison.OrdinalIgnoreCase)) continue;
                     if (UnityEngine.Vector3.Distance(myPos, ai.transform.position) > range) continue;
 
                     var otherProcreation = ai.GetComponent<Procreation>();
