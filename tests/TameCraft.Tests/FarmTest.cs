@@ -23,8 +23,11 @@ namespace TameCraft.Tests
         protected void Start(string config = "")
         {
             WriteConfig("[General]\nConfigVersion = 3\n" + config);
-            World = new World(Folder);
+            LoadGame();
         }
+
+        /// <summary>Loads the plug-in with the config file as it is, and the game.</summary>
+        protected void LoadGame() => World = new World(Folder);
 
         protected void WriteConfig(string text, string suffix = "")
         {
