@@ -37,22 +37,17 @@ namespace TameCraft.Tests
 
         protected Character Spawn(string prefab, float x = 0f) => World.Spawn(prefab, x).GetComponent<Character>()!;
 
-        /// <summary>Wakes a creature saved with this level, as the game loads one from the world.</summary>
-        protected Character Load(string prefab, int level, float x = 0f)
+        /// <summary>Wakes a creature from the world save, where it was stored with this level, fed just now.</summary>
+        protected Character Load(string prefab, float x = 0f, int level = 1, bool tamed = false)
         {
             ZDO saved = ZDOMan.instance!.CreateNewZDO();
             saved.Set(ZDOVars.s_level, level);
+            saved.Set(ZDOVars.s_tamed, tamed);
+            saved.Set(ZDOVars.s_tameLastFeeding, ZNet.instance!.GetTime().Ticks);
             return World.Load(prefab, saved, x).GetComponent<Character>()!;
         }
 
-        /// <summary>A tamed creature that has just eaten.</summary>
-        protected Character Tamed(string prefab, float x = 0f, int level = 1)
-        {
-            Character creature = Load(prefab, level, x);
-            creature.SetTamed(true);
-            creature.GetComponent<Tameable>()!.OnConsumedItem(null!);
-            return creature;
-        }
+        protected Character Tamed(string prefab, float x = 0f, int level = 1) => Load(prefab, x, level, tamed: true);
 
         protected static CreatureState State(Character creature)
         {
