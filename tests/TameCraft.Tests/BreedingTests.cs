@@ -77,17 +77,22 @@ namespace TameCraft.Tests
         }
 
         [Fact]
-        public void Sire_IsLeftEmpty_WhenMoreThanOnePartnerIsInRange()
+        public void Sire_IsTheOnlyAdultPartnerInRange_AndIsLeftEmptyWhenThereAreMore()
         {
             Start(SureBreeding);
             Character sow = Bred("Boar", 0f);
-            Bred("Boar", 2f);
-            Bred("Boar", -2f);
+            Character boar = Bred("Boar", 2f);
+            Tamed("Boar_piggy", 1f);
+            Character crowded = Bred("Boar", 30f);
+            Bred("Boar", 32f);
+            Bred("Boar", 28f);
 
             sow.GetComponent<Procreation>()!.Procreate();
+            crowded.GetComponent<Procreation>()!.Procreate();
 
-            Assert.True(State(sow).IsPregnant);
-            Assert.Equal(string.Empty, State(sow).ParentId);
+            Assert.Equal(boar.GetZDOID().ToString(), State(sow).ParentId);
+            Assert.True(State(crowded).IsPregnant);
+            Assert.Equal(string.Empty, State(crowded).ParentId);
         }
 
         [Fact]
