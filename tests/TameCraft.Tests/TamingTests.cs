@@ -9,6 +9,8 @@ namespace TameCraft.Tests
 {
     public class TamingTests : FarmTest
     {
+        private Humanoid? _viking;
+
         [Fact]
         public void SetUp_DividesTheVanillaTimes_WithoutStacking_AndClampsTheTimeLeft()
         {
@@ -173,13 +175,17 @@ namespace TameCraft.Tests
 
         private void Pet(Character creature) => creature.GetComponent<Tameable>()!.Interact(Viking(), false, false);
 
+        // The player, created once per test.
         private Humanoid Viking()
         {
-            var player = new GameObject("Player");
-            player.AddComponent<ZNetView>();
-            Humanoid viking = player.AddComponent<Humanoid>();
-            viking.m_name = "Viking";
-            return viking;
+            if (_viking == null)
+            {
+                var player = new GameObject("Player");
+                player.AddComponent<ZNetView>();
+                _viking = player.AddComponent<Humanoid>();
+                _viking.m_name = "Viking";
+            }
+            return _viking;
         }
     }
 }
