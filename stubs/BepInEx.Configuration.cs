@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using BepInEx.Logging;
 
 namespace BepInEx.Configuration
 {
@@ -136,11 +137,19 @@ namespace BepInEx.Configuration
             return value is bool flag ? (flag ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
         }
 
+        /// <summary>Takes the value from the file's text; text that is not of the setting's type is ignored with a warning.</summary>
         internal void SetSerializedValue(string text)
         {
-            BoxedValue = SettingType.IsEnum
-                ? Enum.Parse(SettingType, text, true)
-                : Convert.ChangeType(text, SettingType, CultureInfo.InvariantCulture);
+            try
+            {
+                BoxedValue = SettingType.IsEnum
+                    ? Enum.Parse(SettingType, text, true)
+                    : Convert.ChangeType(text, SettingType, CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException or ArgumentException or OverflowException)
+            {
+                new ManualLogSource("Config").LogWarning($"Ignored the value \"{text}\" of setting [{Section}] {Key}, kept {Serialize(BoxedValue)}: {e.Message}");
+            }
         }
 
         internal void WriteTo(StringBuilder text)
