@@ -116,6 +116,8 @@ namespace BepInEx.Configuration
 
     public abstract class ConfigEntryBase
     {
+        private static readonly ManualLogSource s_log = Logger.CreateLogSource("Config");
+
         protected ConfigEntryBase(string section, string key, Type settingType, object defaultValue, ConfigDescription description)
         {
             Section = section;
@@ -148,7 +150,7 @@ namespace BepInEx.Configuration
             }
             catch (Exception e) when (e is FormatException or ArgumentException or OverflowException)
             {
-                new ManualLogSource("Config").LogWarning($"Ignored the value \"{text}\" of setting [{Section}] {Key}, kept {Serialize(BoxedValue)}: {e.Message}");
+                s_log.LogWarning($"Ignored the value \"{text}\" of setting [{Section}] {Key}, kept {Serialize(BoxedValue)}: {e.Message}");
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TameCraft.Common;
 using TameCraft.Configuration;
 using Xunit;
 
@@ -21,8 +22,10 @@ namespace TameCraft.Tests
         public void V1File_IsBackedUp_AndBecomesAV3FileWithItsOverrides()
         {
             WriteConfig(V1Config);
-            LoadGame();
+            typeof(SubsystemLogger).TypeInitializer!.Invoke(null, null); // the logger as the game starts, before Initialize
+            string log = CaptureLog(LoadGame);
 
+            Assert.Contains("Successfully migrated v1.0.x config to v3", log);
             Assert.Equal(V1Config, File.ReadAllText(ConfigPath + ".v1.0.bak"));
             Assert.Contains("ConfigVersion = 3", File.ReadAllText(ConfigPath));
 

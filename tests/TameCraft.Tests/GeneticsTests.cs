@@ -92,6 +92,10 @@ namespace TameCraft.Tests
 
             Assert.NotSame(state, reloaded);
             Assert.Equal((1, 7, 2, "1:40"), (reloaded.StateVersion, reloaded.Affection, reloaded.Generation, reloaded.MotherId));
+
+            var player = new UnityEngine.GameObject("Player");
+            player.AddComponent<ZNetView>();
+            Assert.False(PersistenceSystem.TryGetState(player.AddComponent<Humanoid>(), out _));
         }
 
         private GeneticsState Inherit(int motherStar, int sireStar)

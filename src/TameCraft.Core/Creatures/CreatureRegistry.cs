@@ -82,11 +82,8 @@ namespace TameCraft.Core
                     return true;
                 }
                 
-                // Default: create a dynamic transient profile for unknown creatures
-                // to support advanced configuration override keys and pooled defaults
-                profile = new CreatureProfile(prefabName, prefabName);
-                _profilesByName[prefabName] = profile;
-                return true;
+                // Unregistered creatures have no profile and stay vanilla
+                return false;
             }
         }
 

@@ -9,7 +9,7 @@ namespace TameCraft.Common
     /// </summary>
     public static class SubsystemLogger
     {
-        private static ManualLogSource _logger = new ManualLogSource("TameCraft");
+        private static ManualLogSource _logger = Logger.CreateLogSource("TameCraft");
         private static Func<bool> _debugEnabled = () => false;
 
         public static void Initialize(ManualLogSource logger, Func<bool> debugEnabled)

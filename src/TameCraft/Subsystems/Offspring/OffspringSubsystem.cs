@@ -661,12 +661,20 @@ namespace TameCraft.Subsystems.Offspring
 
             Vector3 eggPos = eggGrow.transform.position;
             const float maxDistance = 3.0f;
+            int matchCount = 0;
+            Character matchingCharacter = null;
 
             List<Character> allCharacters = Character.GetAllCharacters();
             for (int i = 0; i < allCharacters.Count; i++)
             {
                 Character c = allCharacters[i];
                 if (c == null || c.gameObject == null)
+                {
+                    continue;
+                }
+
+                // Must be the egg's hatchling prefab
+                if (eggGrow.m_grownPrefab == null || !string.Equals(Utils.GetPrefabName(c.gameObject), eggGrow.m_grownPrefab.name, StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
@@ -684,10 +692,12 @@ namespace TameCraft.Subsystems.Offspring
                     continue;
                 }
 
-                return c;
+                matchingCharacter = c;
+                matchCount++;
             }
 
-            return null;
+            // Strict single-match constraint
+            return matchCount == 1 ? matchingCharacter : null;
         }
     }
 }
