@@ -660,6 +660,12 @@ namespace TameCraft.Subsystems.Offspring
             }
 
             Vector3 eggPos = eggGrow.transform.position;
+            if (eggGrow.m_grownPrefab == null)
+            {
+                return null;
+            }
+
+            string hatchlingPrefab = eggGrow.m_grownPrefab.name;
             const float maxDistance = 3.0f;
             int matchCount = 0;
             Character matchingCharacter = null;
@@ -674,7 +680,7 @@ namespace TameCraft.Subsystems.Offspring
                 }
 
                 // Must be the egg's hatchling prefab
-                if (eggGrow.m_grownPrefab == null || !string.Equals(Utils.GetPrefabName(c.gameObject), eggGrow.m_grownPrefab.name, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(Utils.GetPrefabName(c.gameObject), hatchlingPrefab, StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
