@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection.Emit;
 using TameCraft.Common;
 using TameCraft.Configuration;
 using Xunit;
@@ -22,7 +23,13 @@ namespace TameCraft.Tests
         public void V1File_IsBackedUp_AndBecomesAV3FileWithItsOverrides()
         {
             WriteConfig(V1Config);
-            typeof(SubsystemLogger).TypeInitializer!.Invoke(null, null); // the logger as the game starts, before Initialize
+            // The logger as the game starts, before Initialize: its static initializer run again
+            // (reflection's TypeInitializer.Invoke skips a type that is already initialised).
+            var reset = new DynamicMethod("ResetSubsystemLogger", null, null, typeof(SubsystemLogger), true);
+            ILGenerator il = reset.GetILGenerator();
+            il.Emit(OpCodes.Call, typeof(SubsystemLogger).TypeInitializer!);
+            il.Emit(OpCodes.Ret);
+            reset.Invoke(null, null);
             string log = CaptureLog(LoadGame);
 
             Assert.Contains("Successfully migrated v1.0.x config to v3", log);
