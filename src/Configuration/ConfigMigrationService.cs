@@ -97,7 +97,7 @@ namespace TameCraft.Configuration
         }
 
         /// <summary>
-        /// Safe valuation: Checks configuration state, copies legacy files to side backups 
+        /// Checks configuration state, copies legacy files to side backups 
         /// to prevent cross-linking collisions, clears the legacy configuration, and constructs pending migration data.
         /// </summary>
         public static MigrationData? CheckAndPrepareMigration(ConfigFile config)
@@ -122,12 +122,12 @@ namespace TameCraft.Configuration
 
                 if (detectedVersion == 2) // v1.1.0
                 {
-                    return ExecuteScenarioC_MigrateV2ToV3(config, configPath, rawConfig);
+                    return MigrateV2ToV3(config, configPath, rawConfig);
                 }
 
                 if (detectedVersion <= 1) // v1.0.x
                 {
-                    return ExecuteScenarioB_MigrateV1ToV3(config, configPath, rawConfig);
+                    return MigrateV1ToV3(config, configPath, rawConfig);
                 }
             }
             catch (Exception ex)
@@ -140,7 +140,7 @@ namespace TameCraft.Configuration
         }
 
         /// <summary>
-        /// Version parser: Detects config version from raw cfg content.
+        /// Detects config version from raw cfg content.
         /// </summary>
         public static int DetectConfigVersion(string rawConfig)
         {
@@ -169,9 +169,9 @@ namespace TameCraft.Configuration
         }
 
         /// <summary>
-        /// Scenario B: Migrate v1.0.x ([Taming.CreatureName]) directly to flat Max.
+        /// Migrate v1.0.x ([Taming.CreatureName]) directly to flat Max.
         /// </summary>
-        private static MigrationData ExecuteScenarioB_MigrateV1ToV3(ConfigFile config, string configPath, string rawConfig)
+        private static MigrationData MigrateV1ToV3(ConfigFile config, string configPath, string rawConfig)
         {
             SubsystemLogger.LogInfo(Subsystem.Husbandry, "Detected legacy v1.0.x configuration. Initiating migration to v3...");
 
@@ -250,9 +250,9 @@ namespace TameCraft.Configuration
         }
 
         /// <summary>
-        /// Scenario C: Migrate v1.1.0 (v2) Flat structure to v1.2 (v3) Max Taming & Breeding + Legacy Overrides.
+        /// Migrate v1.1.0 (v2) Flat structure to v1.2 (v3) Max Taming & Breeding + Legacy Overrides.
         /// </summary>
-        private static MigrationData ExecuteScenarioC_MigrateV2ToV3(ConfigFile config, string configPath, string rawConfig)
+        private static MigrationData MigrateV2ToV3(ConfigFile config, string configPath, string rawConfig)
         {
             SubsystemLogger.LogInfo(Subsystem.Husbandry, "Detected v1.1.0 (v2) configuration. Initiating compatibility repair migration to v3...");
 

@@ -35,7 +35,7 @@ namespace TameCraft.Subsystems.Genetics
             return false;
         }
 
-        // --- Step 2: Parent Star Resolution ---
+        // --- Parent Star Resolution ---
         public static void ResolveParentStars(
             CreatureState motherState,
             IGeneticsConfig config,
@@ -110,7 +110,7 @@ namespace TameCraft.Subsystems.Genetics
             }
         }
 
-        // --- Step 3: Genetic Inheritance Mode Resolution ---
+        // --- Genetic Inheritance Mode Resolution ---
         public static GeneticsState DetermineOffspringGenetics(
             CreatureState motherState,
             int motherStar,
@@ -247,7 +247,7 @@ namespace TameCraft.Subsystems.Genetics
             return gs;
         }
 
-        // --- Step 4-5: Birth Initialization & Growup transfer ---
+        // --- Birth Initialization & Growup transfer ---
         public static void ApplyGeneticsToNewborn(Character newbornChar, Character motherChar)
         {
             if (newbornChar == null || motherChar == null) return;
@@ -305,7 +305,7 @@ namespace TameCraft.Subsystems.Genetics
             // Visibly adjust newborn level
             newbornChar.SetLevel(gs.FinalVisibleLevel);
 
-            // Step 11/12: Debug breakdowns
+            // Debug breakdowns
             if (ModConfig.DebugLogging.Value)
             {
                 SubsystemLogger.LogInfo(Subsystem.Genetics, $"Parents:\nMother=<{gs.MotherZdoId}>\nMotherStar={gs.MotherStar}\nSire=<{gs.SireZdoId}>\nSireStar={gs.SireStar}");
@@ -315,7 +315,7 @@ namespace TameCraft.Subsystems.Genetics
             }
         }
 
-        // --- Adulthood clone transfer (Step 9) ---
+        // --- Adulthood clone transfer ---
         public static void TransferGeneticsToAdult(JuvenileSnapshot snapshot, Character adultChar)
         {
             if (snapshot == null || adultChar == null) return;
@@ -360,7 +360,7 @@ namespace TameCraft.Subsystems.Genetics
             }
         }
 
-        // --- Step 12: Legacy Backfill ---
+        // --- Legacy Backfill ---
         public static void InitializeLegacyCreature(CreatureState state)
         {
             if (state == null || !state.IsValid || !state.IsOwner) return;
