@@ -31,7 +31,7 @@ namespace TameCraft.Configuration
                 SubsystemLogger.LogWarning(Subsystem.Husbandry, $"Config migration check encountered an exception: {ex.Message}");
             }
 
-            ConfigVersion = config.Bind(GeneralSection, "ConfigVersion", 3,
+            ConfigVersion = config.Bind(GeneralSection, "ConfigVersion", ConfigMigrationService.TargetConfigVersion,
                 "Internal configuration version used for automated migration. Do not modify.");
 
             Enabled = config.Bind(GeneralSection, "Enabled", true,

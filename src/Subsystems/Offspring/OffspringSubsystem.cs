@@ -156,7 +156,7 @@ namespace TameCraft.Subsystems.Offspring
             int inheritedAffection = Mathf.Clamp(Mathf.RoundToInt(motherAffection * inheritPercentage), 0, maxAffection);
 
             // 5. Assign standard persistent properties
-            offspringState.StateVersion = 1;
+            offspringState.StateVersion = PersistenceSystem.CurrentStateVersion;
             offspringState.MotherId = motherUid;
             offspringState.ParentId = parentId;
             offspringState.Generation = offspringGeneration;
@@ -359,7 +359,7 @@ namespace TameCraft.Subsystems.Offspring
             }
 
             // 4. Assign persistent runtime state to newborn
-            newbornState.StateVersion = 1;
+            newbornState.StateVersion = PersistenceSystem.CurrentStateVersion;
             newbornState.MotherId = motherId;
             newbornState.ParentId = sireId;
             newbornState.Generation = generation;
@@ -410,7 +410,7 @@ namespace TameCraft.Subsystems.Offspring
             }
 
             // 3. Transfer lineage, metadata, and level genetics
-            adultState.StateVersion = 1;
+            adultState.StateVersion = PersistenceSystem.CurrentStateVersion;
             adultState.Generation = juvenileSnapshot.Generation;
             adultState.Affection = juvenileSnapshot.Affection;
             adultState.MotherId = juvenileSnapshot.MotherId;
