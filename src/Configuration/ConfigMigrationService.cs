@@ -211,8 +211,8 @@ namespace TameCraft.Configuration
             var maxCreatures = legacy.ExtractCreatureLimitOverrides();
             migration.CreatureLimitOverrides = OverrideParser.SerializeMap(maxCreatures);
 
-            var bEnabled = legacy.ExtractBreedingEnabledOverrides();
-            migration.BreedingEnabledOverrides = OverrideParser.SerializeMap(bEnabled);
+            var breedingEnabled = legacy.ExtractBreedingEnabledOverrides();
+            migration.BreedingEnabledOverrides = OverrideParser.SerializeMap(breedingEnabled);
 
             // Offspring
             migration.OffspringEnabled = legacy.GetBool("Offspring", "Enabled") ?? true;
@@ -226,16 +226,16 @@ namespace TameCraft.Configuration
             // Genetics
             migration.GeneticsEnabled = legacy.GetBool("Genetics", "Enabled") ?? true;
             string? starMode = legacy.GetValue("Genetics", "StarInheritanceMode");
-            if (starMode != null && Enum.TryParse(starMode, true, out StarInheritanceMode smode)) migration.StarInheritanceMode = smode;
+            if (starMode != null && Enum.TryParse(starMode, true, out StarInheritanceMode inheritanceMode)) migration.StarInheritanceMode = inheritanceMode;
             migration.MotherWeight = legacy.GetFloat("Genetics", "MotherWeight") ?? 50.0f;
             migration.SireWeight = legacy.GetFloat("Genetics", "SireWeight") ?? 50.0f;
             migration.MutationEnabled = legacy.GetBool("Genetics", "MutationEnabled") ?? false;
             migration.MutationChance = legacy.GetFloat("Genetics", "MutationChance") ?? 0.0f;
             migration.MutationMaxStar = legacy.GetInt("Genetics", "MutationMaxStar") ?? 2;
             string? mutDir = legacy.GetValue("Genetics", "MutationDirection");
-            if (mutDir != null && Enum.TryParse(mutDir, true, out MutationDirection mdir)) migration.MutationDirection = mdir;
+            if (mutDir != null && Enum.TryParse(mutDir, true, out MutationDirection mutationDirection)) migration.MutationDirection = mutationDirection;
             string? parFallback = legacy.GetValue("Genetics", "ParentResolutionFallback");
-            if (parFallback != null && Enum.TryParse(parFallback, true, out GeneticsParentResolutionFallback pfall)) migration.ParentResolutionFallback = pfall;
+            if (parFallback != null && Enum.TryParse(parFallback, true, out GeneticsParentResolutionFallback parentFallback)) migration.ParentResolutionFallback = parentFallback;
 
             // Copy original file as backup before deleting original config file
             string backupPath = GetUniqueBackupPath(configPath, ".v1.0.bak");
@@ -300,16 +300,16 @@ namespace TameCraft.Configuration
             // Genetics (v2 Flat)
             migration.GeneticsEnabled = v2.GetBool("Genetics", "Enabled") ?? true;
             string? starMode = v2.GetValue("Genetics", "StarInheritanceMode");
-            if (starMode != null && Enum.TryParse(starMode, true, out StarInheritanceMode smode)) migration.StarInheritanceMode = smode;
+            if (starMode != null && Enum.TryParse(starMode, true, out StarInheritanceMode inheritanceMode)) migration.StarInheritanceMode = inheritanceMode;
             migration.MotherWeight = v2.GetFloat("Genetics", "MotherWeight") ?? 50.0f;
             migration.SireWeight = v2.GetFloat("Genetics", "SireWeight") ?? 50.0f;
             migration.MutationEnabled = v2.GetBool("Genetics", "MutationEnabled") ?? false;
             migration.MutationChance = v2.GetFloat("Genetics", "MutationChance") ?? 0.0f;
             migration.MutationMaxStar = v2.GetInt("Genetics", "MutationMaxStar") ?? 2;
             string? mutDir = v2.GetValue("Genetics", "MutationDirection");
-            if (mutDir != null && Enum.TryParse(mutDir, true, out MutationDirection mdir)) migration.MutationDirection = mdir;
+            if (mutDir != null && Enum.TryParse(mutDir, true, out MutationDirection mutationDirection)) migration.MutationDirection = mutationDirection;
             string? parFallback = v2.GetValue("Genetics", "ParentResolutionFallback");
-            if (parFallback != null && Enum.TryParse(parFallback, true, out GeneticsParentResolutionFallback pfall)) migration.ParentResolutionFallback = pfall;
+            if (parFallback != null && Enum.TryParse(parFallback, true, out GeneticsParentResolutionFallback parentFallback)) migration.ParentResolutionFallback = parentFallback;
 
             // ---------------------- LEGACY v1.0.x OVERRIDES RECOVERY ----------------------
             // Standard v1.0.x backup file naming convention: com.tamecraft.valheim.cfg.v1.0.bak
@@ -550,8 +550,8 @@ namespace TameCraft.Configuration
                 config.Clear();
                 try { config.Reload(); } catch { /* Ignore parsing error since legacy keys are no longer defined */ }
 
-                var orphanedProp = typeof(ConfigFile).GetField("<OrphanedEntries>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
-                var orphaned = orphanedProp?.GetValue(config) as System.Collections.IDictionary;
+                var orphanedField = typeof(ConfigFile).GetField("<OrphanedEntries>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
+                var orphaned = orphanedField?.GetValue(config) as System.Collections.IDictionary;
                 orphaned?.Clear();
             }
             catch

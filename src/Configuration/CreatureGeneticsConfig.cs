@@ -77,9 +77,9 @@ namespace TameCraft.Configuration
 
         public void GetNormalizedWeights(out float normMotherWeight, out float normSireWeight)
         {
-            float k = Math.Max(0f, MotherWeight);
-            float s = Math.Max(0f, SireWeight);
-            float total = k + s;
+            float motherWeight = Math.Max(0f, MotherWeight);
+            float sireWeight = Math.Max(0f, SireWeight);
+            float total = motherWeight + sireWeight;
 
             if (total <= 0.0001f)
             {
@@ -88,8 +88,8 @@ namespace TameCraft.Configuration
             }
             else
             {
-                normMotherWeight = (k / total) * 100f;
-                normSireWeight = (s / total) * 100f;
+                normMotherWeight = (motherWeight / total) * 100f;
+                normSireWeight = (sireWeight / total) * 100f;
             }
         }
     }

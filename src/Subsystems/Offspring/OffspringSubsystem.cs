@@ -217,10 +217,10 @@ namespace TameCraft.Subsystems.Offspring
 
             // 4. Resolve parent genetic stars
             GlobalGeneticsConfig genCfg = ModConfig.Genetics;
-            GeneticsSubsystem.ResolveParentStars(motherState, genCfg, out int motherStar, out int sireStar, out string selectedParent, out bool isSireFallback);
+            GeneticsSubsystem.ResolveParentStars(motherState, genCfg, out int motherStar, out int sireStar, out string resolvedSireId, out bool isSireFallback);
 
             // 5. Perform deterministic genetics inheritance on the item
-            GeneticsState genState = GeneticsSubsystem.DetermineOffspringGenetics(motherState, motherStar, sireStar, selectedParent, isSireFallback, genCfg);
+            GeneticsState genState = GeneticsSubsystem.DetermineOffspringGenetics(motherState, motherStar, sireStar, resolvedSireId, isSireFallback, genCfg);
 
             // 6. Apply genetic visible level as item quality (clamped to 1..3)
             int visualLevel = Mathf.Clamp(genState.FinalVisibleLevel, 1, 3);

@@ -104,10 +104,10 @@ namespace TameCraft.Subsystems.Pregnancy
             if (nview == null || !nview.IsValid()) return;
 
             long nativePregnantTicks = nview.GetZDO().GetLong(ZDOVars.s_pregnant, 0L);
-            bool isPregnantVar = nativePregnantTicks > 0;
+            bool isNativePregnant = nativePregnantTicks > 0;
 
             // Handle cases where native state is pregnant but our mod says it isn't (e.g. after save load)
-            if (isPregnantVar && !creatureState.IsPregnant)
+            if (isNativePregnant && !creatureState.IsPregnant)
             {
                 long startUnix = new DateTime(nativePregnantTicks).Ticks / TimeSpan.TicksPerSecond;
                 if (startUnix <= 0 && ZNet.instance != null)
@@ -122,7 +122,7 @@ namespace TameCraft.Subsystems.Pregnancy
                 SubsystemLogger.LogDebug(Subsystem.Pregnancy, $"{profile.DisplayName} <{creatureState.ZDO?.m_uid}> state restored from native ZDO.");
             }
             // Handle cases where native state is no longer pregnant but our mod still shows pregnant
-            else if (!isPregnantVar && creatureState.IsPregnant)
+            else if (!isNativePregnant && creatureState.IsPregnant)
             {
                 creatureState.IsPregnant = false;
                 creatureState.PregnancyStart = 0;
