@@ -186,33 +186,19 @@ namespace TameCraft.Configuration
             migration.TamingEnabled = legacy.GetBool("Taming", "Enabled") ?? true;
             migration.AllowTamingWhileAlerted = legacy.GetBool("Taming.Wolf", "AllowTamingWhileAlerted") ?? false;
 
-            var allowedFoods = legacy.ExtractAllowedFoodsOverrides();
-            migration.AllowedFoodsOverrides = OverrideParser.SerializeFoodListMap(allowedFoods);
-
-            var allowAlerted = legacy.ExtractAllowTamingWhileAlertedOverrides();
-            migration.AllowTamingWhileAlertedOverrides = OverrideParser.SerializeMap(allowAlerted);
-
-            var ignoreHunger = legacy.ExtractIgnoreHungerOverrides();
-            migration.IgnoreHungerOverrides = OverrideParser.SerializeMap(ignoreHunger);
-
-            var tamingEnabled = legacy.ExtractTamingEnabledOverrides();
-            migration.TamingEnabledOverrides = OverrideParser.SerializeMap(tamingEnabled);
+            migration.AllowedFoodsOverrides = OverrideParser.SerializeFoodListMap(legacy.ExtractAllowedFoodsOverrides());
+            migration.AllowTamingWhileAlertedOverrides = OverrideParser.SerializeMap(legacy.ExtractAllowTamingWhileAlertedOverrides());
+            migration.IgnoreHungerOverrides = OverrideParser.SerializeMap(legacy.ExtractIgnoreHungerOverrides());
+            migration.TamingEnabledOverrides = OverrideParser.SerializeMap(legacy.ExtractTamingEnabledOverrides());
 
             // Breeding
             migration.BreedingEnabled = legacy.GetBool("Breeding", "Enabled") ?? true;
             migration.RequireAffectionForBreeding = legacy.GetBool("Breeding", "RequireAffectionForBreeding") ?? true;
 
-            var partnerRange = legacy.ExtractPartnerCheckRangeOverrides();
-            migration.PartnerCheckRangeOverrides = OverrideParser.SerializeMap(partnerRange);
-
-            var enclosureRange = legacy.ExtractEnclosureCheckRangeOverrides();
-            migration.EnclosureCheckRangeOverrides = OverrideParser.SerializeMap(enclosureRange);
-
-            var maxCreatures = legacy.ExtractCreatureLimitOverrides();
-            migration.CreatureLimitOverrides = OverrideParser.SerializeMap(maxCreatures);
-
-            var breedingEnabled = legacy.ExtractBreedingEnabledOverrides();
-            migration.BreedingEnabledOverrides = OverrideParser.SerializeMap(breedingEnabled);
+            migration.PartnerCheckRangeOverrides = OverrideParser.SerializeMap(legacy.ExtractPartnerCheckRangeOverrides());
+            migration.EnclosureCheckRangeOverrides = OverrideParser.SerializeMap(legacy.ExtractEnclosureCheckRangeOverrides());
+            migration.CreatureLimitOverrides = OverrideParser.SerializeMap(legacy.ExtractCreatureLimitOverrides());
+            migration.BreedingEnabledOverrides = OverrideParser.SerializeMap(legacy.ExtractBreedingEnabledOverrides());
 
             // Offspring
             migration.OffspringEnabled = legacy.GetBool("Offspring", "Enabled") ?? true;
@@ -333,29 +319,14 @@ namespace TameCraft.Configuration
                     LegacyConfigModel v1 = LegacyConfigModel.Parse(v1Content);
 
                     // Port all legacy per-creature overrides into v3 overrides parameters safely
-                    var partnerRange = v1.ExtractPartnerCheckRangeOverrides();
-                    migration.PartnerCheckRangeOverrides = OverrideParser.SerializeMap(partnerRange);
-
-                    var enclosureRange = v1.ExtractEnclosureCheckRangeOverrides();
-                    migration.EnclosureCheckRangeOverrides = OverrideParser.SerializeMap(enclosureRange);
-
-                    var creatureLimits = v1.ExtractCreatureLimitOverrides();
-                    migration.CreatureLimitOverrides = OverrideParser.SerializeMap(creatureLimits);
-
-                    var breedingEnabled = v1.ExtractBreedingEnabledOverrides();
-                    migration.BreedingEnabledOverrides = OverrideParser.SerializeMap(breedingEnabled);
-
-                    var allowedFoods = v1.ExtractAllowedFoodsOverrides();
-                    migration.AllowedFoodsOverrides = OverrideParser.SerializeFoodListMap(allowedFoods);
-
-                    var allowAlerted = v1.ExtractAllowTamingWhileAlertedOverrides();
-                    migration.AllowTamingWhileAlertedOverrides = OverrideParser.SerializeMap(allowAlerted);
-
-                    var ignoreHunger = v1.ExtractIgnoreHungerOverrides();
-                    migration.IgnoreHungerOverrides = OverrideParser.SerializeMap(ignoreHunger);
-
-                    var tamingEnabled = v1.ExtractTamingEnabledOverrides();
-                    migration.TamingEnabledOverrides = OverrideParser.SerializeMap(tamingEnabled);
+                    migration.PartnerCheckRangeOverrides = OverrideParser.SerializeMap(v1.ExtractPartnerCheckRangeOverrides());
+                    migration.EnclosureCheckRangeOverrides = OverrideParser.SerializeMap(v1.ExtractEnclosureCheckRangeOverrides());
+                    migration.CreatureLimitOverrides = OverrideParser.SerializeMap(v1.ExtractCreatureLimitOverrides());
+                    migration.BreedingEnabledOverrides = OverrideParser.SerializeMap(v1.ExtractBreedingEnabledOverrides());
+                    migration.AllowedFoodsOverrides = OverrideParser.SerializeFoodListMap(v1.ExtractAllowedFoodsOverrides());
+                    migration.AllowTamingWhileAlertedOverrides = OverrideParser.SerializeMap(v1.ExtractAllowTamingWhileAlertedOverrides());
+                    migration.IgnoreHungerOverrides = OverrideParser.SerializeMap(v1.ExtractIgnoreHungerOverrides());
+                    migration.TamingEnabledOverrides = OverrideParser.SerializeMap(v1.ExtractTamingEnabledOverrides());
 
                     SubsystemLogger.LogInfo(Subsystem.Husbandry, $"Recovered legacy overrides: PartnerRanges='{migration.PartnerCheckRangeOverrides}', Limits='{migration.CreatureLimitOverrides}', AllowedFoods='{migration.AllowedFoodsOverrides}'.");
                 }

@@ -76,8 +76,7 @@ namespace TameCraft.Subsystems.Genetics
                     {
                         // Native vanilla fallback
                         int vanillaLevel = sireZdo.GetInt(ZDOVars.s_level, 1);
-                        int derivedStar = Math.Max(0, vanillaLevel - 1);
-                        sireStar = derivedStar;
+                        sireStar = Math.Max(0, vanillaLevel - 1);
                         sireResolved = true;
                     }
                 }
@@ -284,8 +283,7 @@ namespace TameCraft.Subsystems.Genetics
             // Fallback if Genetics globally disabled: derive newborn Star from its current level
             if (!config.Enabled)
             {
-                int fallbackStar = Math.Max(0, newbornChar.GetLevel() - 1);
-                newbornState.GeneticStarLevel = fallbackStar;
+                newbornState.GeneticStarLevel = Math.Max(0, newbornChar.GetLevel() - 1);
                 newbornState.GeneticGeneration = motherState.GeneticGeneration + 1;
                 newbornState.GeneticTraits = string.Empty;
                 return;
